@@ -502,9 +502,9 @@ namespace TaskNotifier
                         // It is 30 px wider, and 10 px taller for skins other than skin1–skin3.
                         rectSkin.Width = Convert.ToInt32(RGN_Rect.Width) + 30;
                         if(ZSkinName == "skin1" || ZSkinName == "skin2" || ZSkinName == "skin3")
-                            rectSkin.height = Convert.ToInt32(RGN_Rect.Height);
+                            rectSkin.Height = Convert.ToInt32(RGN_Rect.Height);
                         else
-                            rectSkin.height = Convert.ToInt32(RGN_Rect.Height) + 10;
+                            rectSkin.Height = Convert.ToInt32(RGN_Rect.Height) + 10;
                             
                         // false means no immediate redraw; the form repaints itself.
                         Win32.SetWindowRgn(hWnd, hRgn, false);
@@ -583,9 +583,9 @@ namespace TaskNotifier
                     RectangleF RGN_Rect = r.GetBounds(g);
                     rectSkin.Width = Convert.ToInt32(RGN_Rect.Width) + 30;
                     if (ZSkinName == "skin1" || ZSkinName == "skin2" || ZSkinName == "skin3")
-                        rectSkin.height = Convert.ToInt32(RGN_Rect.Height);
+                        rectSkin.Height = Convert.ToInt32(RGN_Rect.Height);
                     else
-                        rectSkin.height = Convert.ToInt32(RGN_Rect.Height) + 10;
+                        rectSkin.Height = Convert.ToInt32(RGN_Rect.Height) + 10;
 
                     Win32.SetWindowRgn(hWnd, hRgn, false);
                 }
@@ -1291,7 +1291,7 @@ namespace TaskNotifier
             // A dot marks a file path; otherwise the name is looked up as a bitmap resource. A
             // missing resource returns with nothing changed.
             if(ZSkinBackBmp.IndexOf(".") > -1)
-               bmp = new Bitmap(Image.FromFile(@ZSkinBackBmp, true));
+               bmp = new Bitmap(Image.FromStream(new FileStream(@ZSkinBackBmp, FileMode.Open, FileAccess.Read), true));
             else
                bmp = (Bitmap)rm.GetObject(ZSkinBackBmp);
             if (bmp == null)
@@ -1649,10 +1649,10 @@ namespace TaskNotifier
 
 
         [DllImport("user32.dll", CharSet = CharSet.Auto)]
-        public static extern bool GetWindowRect(IntPtr hwnd, ref Win32.Rect rectangle);
+        public static extern bool GetWindowRect(IntPtr hwnd, ref Win32.RECT rectangle);
 
         [DllImport("user32.dll", CharSet = CharSet.Auto)]
-        public static extern bool GetClientRect(IntPtr hwnd, ref Win32.Rect rectangle);
+        public static extern bool GetClientRect(IntPtr hwnd, ref Win32.RECT rectangle);
 
         [DllImport("user32.dll", CharSet = CharSet.Auto, CallingConvention = CallingConvention.StdCall)]
         public static extern void mouse_event(long dwFlags, // motion and click options
@@ -1864,6 +1864,8 @@ namespace TaskNotifier
             Win32.GetRgnBox(res, out tmpPlayer);
             rectSkin.x1 = 0;
             rectSkin.y1 = 0;
+            rectSkin.Width = tmpPlayer.right - tmpPlayer.left;
+            rectSkin.Height = tmpPlayer.bottom - tmpPlayer.top;
             this.Width = rectSkin.Width;
             this.Height = rectSkin.Height;
 

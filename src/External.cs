@@ -1,0 +1,9 @@
+namespace TaskNotifier
+{
+    /// <summary>
+    /// The object SkinDlg holds as ExternalObject.
+    /// </summary>
+    public class External
+    {
+    }
+}
