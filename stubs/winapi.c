@@ -207,14 +207,18 @@ int GetClientRect(void *hWnd, RECT *lpRect)
     return 1;
 }
 
+/* Releases the pointer that Windows Forms holds since the button press. */
 int ReleaseCapture(void)
 {
-    XUngrabPointer(display(), CurrentTime);
-    XFlush(display());
+    static MonoMethod *ungrab;
+    void *none = NULL;
+    void *args[] = { &none };
+    invoke(&ungrab, "System.Windows.Forms.XplatUI:UngrabWindow(intptr)", NULL, args);
     return 1;
 }
 
-/* WM_NCLBUTTONDOWN on HTCAPTION: the caption drag, the window following the pointer. */
+/* WM_NCLBUTTONDOWN on HTCAPTION: the caption drag, the window following the pointer. The drag
+ * holds the pointer, so the button's release ends it and reaches no window. */
 int SendMessage(void *hWnd, int Msg, int wParam, int lParam)
 {
     Display *d = display();
@@ -228,11 +232,14 @@ int SendMessage(void *hWnd, int Msg, int wParam, int lParam)
     XQueryPointer(d, DefaultRootWindow(d), &root, &child, &px, &py, &wx, &wy, &mask);
     dx = px - a.x;
     dy = py - a.y;
+    XGrabPointer(d, DefaultRootWindow(d), False, ButtonReleaseMask, GrabModeAsync, GrabModeAsync, None, None, CurrentTime);
     while (XQueryPointer(d, DefaultRootWindow(d), &root, &child, &px, &py, &wx, &wy, &mask) && (mask & Button1Mask)) {
         XMoveWindow(d, w, px - dx, py - dy);
         XFlush(d);
         usleep(10000);
     }
+    XUngrabPointer(d, CurrentTime);
+    XSync(d, True);
     return 0;
 }
 
