@@ -217,14 +217,15 @@ int ReleaseCapture(void)
     return 1;
 }
 
-/* WM_NCLBUTTONDOWN on HTCAPTION: the caption drag, the window following the pointer. The drag
- * holds the pointer, so the button's release ends it and reaches no window. */
+/* WM_NCLBUTTONDOWN on HTCAPTION: the caption drag, the window following the pointer. Once the
+ * pointer moves, the drag holds it, so the button's release ends the drag and reaches no window;
+ * a press released in place stays a click. */
 int SendMessage(void *hWnd, int Msg, int wParam, int lParam)
 {
     Display *d = display();
     Window w = outer(hWnd), root, child;
     XWindowAttributes a;
-    int px, py, wx, wy, dx, dy;
+    int px, py, wx, wy, dx, dy, grabbed = 0;
     unsigned mask;
     if (Msg != WM_NCLBUTTONDOWN || wParam != HTCAPTION)
         return 0;
@@ -232,14 +233,18 @@ int SendMessage(void *hWnd, int Msg, int wParam, int lParam)
     XQueryPointer(d, DefaultRootWindow(d), &root, &child, &px, &py, &wx, &wy, &mask);
     dx = px - a.x;
     dy = py - a.y;
-    XGrabPointer(d, DefaultRootWindow(d), False, ButtonReleaseMask, GrabModeAsync, GrabModeAsync, None, None, CurrentTime);
     while (XQueryPointer(d, DefaultRootWindow(d), &root, &child, &px, &py, &wx, &wy, &mask) && (mask & Button1Mask)) {
+        if (!grabbed && (px - dx != a.x || py - dy != a.y))
+            grabbed = XGrabPointer(d, DefaultRootWindow(d), False, ButtonReleaseMask, GrabModeAsync,
+                GrabModeAsync, None, None, CurrentTime) == GrabSuccess;
         XMoveWindow(d, w, px - dx, py - dy);
         XFlush(d);
         usleep(10000);
     }
-    XUngrabPointer(d, CurrentTime);
-    XSync(d, True);
+    if (grabbed) {
+        XUngrabPointer(d, CurrentTime);
+        XSync(d, True);
+    }
     return 0;
 }
 
