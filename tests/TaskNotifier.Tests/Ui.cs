@@ -118,11 +118,14 @@ static class Ui
         Pump(200);
     }
 
-    public static void Click(Form form, Point client)
+    public static void Click(Form form, Point client, int clicks = 1)
     {
         Hover(form, client);
-        Button(true);
-        Button(false);
+        for (int i = 0; i < clicks; i++)
+        {
+            Button(true);
+            Button(false);
+        }
         Pump(300);
     }
 
@@ -168,7 +171,8 @@ static class Ui
                 if (f.GetType().Name == "MessageBoxForm")
                 {
                     text = Get<string>(f, "msgbox_text");
-                    f.Close();
+                    f.BeginInvoke(new MethodInvoker(f.Close));
+                    break;
                 }
             }
         };
