@@ -17,7 +17,6 @@ namespace TaskNotifier
             string title = args.Length > 2 ? args[2] : "TaskNotifier";
             string content = args.Length > 3 ? args[3] : "You have a new message.";
 
-            Application.EnableVisualStyles();
             SkinDlg dlg = new SkinDlg();
             dlg.ContentClick += delegate(object o, ZClickEventArgs e) { Console.WriteLine("ContentClick: " + e.ZData); };
             dlg.TitleClick += delegate(object o, EventArgs e) { Console.WriteLine("TitleClick"); };
