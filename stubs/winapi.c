@@ -171,9 +171,10 @@ int SetWindowPos(void *hWnd, intptr_t hWndInsertAfter, int X, int Y, int cx, int
 
 int ShowWindow(void *hWnd, int nCmdShow)
 {
+    Window w = outer(hWnd);
     XWindowAttributes a;
-    XGetWindowAttributes(display(), outer(hWnd), &a);
-    XMapWindow(display(), outer(hWnd));
+    XGetWindowAttributes(display(), w, &a);
+    XMapWindow(display(), w);
     XFlush(display());
     return a.map_state != IsUnmapped;
 }
@@ -181,13 +182,13 @@ int ShowWindow(void *hWnd, int nCmdShow)
 int GetWindowRect(void *hWnd, RECT *lpRect)
 {
     Display *d = display();
+    Window w = outer(hWnd), child;
     XWindowAttributes a;
-    Window child;
     int x, y;
     XSync(d, False);
-    if (!XGetWindowAttributes(d, outer(hWnd), &a))
+    if (!XGetWindowAttributes(d, w, &a))
         return 0;
-    XTranslateCoordinates(d, outer(hWnd), DefaultRootWindow(d), 0, 0, &x, &y, &child);
+    XTranslateCoordinates(d, w, DefaultRootWindow(d), 0, 0, &x, &y, &child);
     lpRect->left = x;
     lpRect->top = y;
     lpRect->right = x + a.width;
