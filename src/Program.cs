@@ -25,6 +25,7 @@ namespace TaskNotifier
                 Console.WriteLine("CloseClick");
                 Application.Exit();
             };
+            dlg.TitleClickable = true;
             dlg.SetSkin(skin, true);
             dlg.Show(action, title, content, 500, 3000, 500);
             Application.Run();

@@ -13,6 +13,7 @@
 #include <X11/Xlib.h>
 #include <X11/extensions/shape.h>
 #include <X11/extensions/XTest.h>
+#include <mono/metadata/appdomain.h>
 #include <mono/metadata/debug-helpers.h>
 #include <mono/metadata/image.h>
 #include <mono/metadata/object.h>
@@ -208,12 +209,20 @@ int GetClientRect(void *hWnd, RECT *lpRect)
     return 1;
 }
 
-/* Releases the pointer that Windows Forms holds since the button press. */
+/* Releases the pointer that Windows Forms holds since the button press; the window that held
+ * it, which Windows Forms keeps in XplatUIX11.Grab.Hwnd, is told that it lost the capture. */
 int ReleaseCapture(void)
 {
     static MonoMethod *ungrab;
-    void *none = NULL;
-    void *args[] = { &none };
+    MonoImage *image = mono_image_loaded("System.Windows.Forms");
+    void *holder = NULL;
+    void *args[] = { &holder };
+    if (image) {
+        MonoClass *x11 = mono_class_from_name(image, "System.Windows.Forms", "XplatUIX11");
+        MonoObject *grab = mono_field_get_value_object(mono_domain_get(),
+            mono_class_get_field_from_name(x11, "Grab"), NULL);
+        mono_field_get_value(grab, mono_class_get_field_from_name(mono_object_get_class(grab), "Hwnd"), &holder);
+    }
     invoke(&ungrab, "System.Windows.Forms.XplatUI:UngrabWindow(intptr)", NULL, args);
     return 1;
 }

@@ -26,7 +26,7 @@ public class PopupTests
             Ui.Pump(4000);
             Size screen = SystemInformation.PrimaryMonitorSize;
             Point origin = new Point(screen.Width / 2 - 373 / 2, screen.Height / 2 - 136 / 2);
-            foreach (Point p in new[] { new Point(228, 80), new Point(356, 35) })
+            foreach (Point p in new[] { new Point(160, 44), new Point(228, 80), new Point(356, 35) })
             {
                 Ui.MoveTo(new Point(origin.X + p.X - 1, origin.Y + p.Y - 1));
                 Ui.Pump(200);
@@ -37,7 +37,7 @@ public class PopupTests
                 Ui.Pump(500);
             }
             Assert.True(program.WaitForExit(10000));
-            Assert.Equal("ContentClick: skin2\nCloseClick\n", program.StandardOutput.ReadToEnd());
+            Assert.Equal("TitleClick\nContentClick: skin2\nCloseClick\n", program.StandardOutput.ReadToEnd());
             Assert.Equal(0, program.ExitCode);
         }
     }
@@ -205,6 +205,10 @@ public class PopupTests
             Ui.Drag(dlg, new Point(30, 30), new Size(-100, -80));
             Assert.Equal(new Point(before.X - 100, before.Y - 80), dlg.Location);
             Assert.Null(content);
+            // The drag leaves no capture behind: the grip's press takes the pointer again, and a
+            // release outside the window still resizes it.
+            Ui.Drag(dlg, new Point(230, 134), new Size(50, 40));
+            Assert.Equal(new Size(290, 190), dlg.Size);
         }
     }
 
