@@ -27,15 +27,7 @@ public class PopupTests
             Size screen = SystemInformation.PrimaryMonitorSize;
             Point origin = new Point(screen.Width / 2 - 373 / 2, screen.Height / 2 - 136 / 2);
             foreach (Point p in new[] { new Point(160, 44), new Point(228, 80), new Point(356, 35) })
-            {
-                Ui.MoveTo(new Point(origin.X + p.X - 1, origin.Y + p.Y - 1));
-                Ui.Pump(200);
-                Ui.MoveTo(new Point(origin.X + p.X, origin.Y + p.Y));
-                Ui.Pump(200);
-                Ui.Button(true);
-                Ui.Button(false);
-                Ui.Pump(500);
-            }
+                Ui.Click(new Point(origin.X + p.X, origin.Y + p.Y));
             Assert.True(program.WaitForExit(10000));
             Assert.Equal("TitleClick\nContentClick: skin2\nCloseClick\n", program.StandardOutput.ReadToEnd());
             Assert.Equal(0, program.ExitCode);

@@ -107,20 +107,29 @@ static class Ui
     }
 
     /// <summary>
-    /// Moves the pointer onto a point of the form, so that Windows Forms sees it arrive there.
+    /// Moves the pointer onto a point of the screen, so that the window there sees it arrive.
     /// </summary>
+    public static void Hover(Point screen)
+    {
+        MoveTo(new Point(screen.X - 1, screen.Y - 1));
+        Pump(100);
+        MoveTo(screen);
+        Pump(200);
+    }
+
     public static void Hover(Form form, Point client)
     {
-        Point p = form.PointToScreen(client);
-        MoveTo(new Point(p.X - 1, p.Y - 1));
-        Pump(100);
-        MoveTo(p);
-        Pump(200);
+        Hover(form.PointToScreen(client));
     }
 
     public static void Click(Form form, Point client, int clicks = 1)
     {
-        Hover(form, client);
+        Click(form.PointToScreen(client), clicks);
+    }
+
+    public static void Click(Point screen, int clicks = 1)
+    {
+        Hover(screen);
         for (int i = 0; i < clicks; i++)
         {
             Button(true);
@@ -135,8 +144,8 @@ static class Ui
     /// </summary>
     public static void Drag(Form form, Point client, Size offset, Action afterPress = null)
     {
-        Hover(form, client);
         Point start = form.PointToScreen(client);
+        Hover(start);
         Thread mover = new Thread(() =>
         {
             Thread.Sleep(400);
