@@ -472,9 +472,10 @@ namespace TaskNotifier
                 byte[] rgnBytes = null;
                 BinaryReader br = new System.IO.BinaryReader(fs);
                 rgnBytes = br.ReadBytes((int)fs.Length);
-                System.Drawing.Region r =
-                    System.Drawing.Region.FromHrgn(Win32.ExtCreateRegion(
-                        0, rgnBytes.Length, rgnBytes));
+                IntPtr hRgnData = Win32.ExtCreateRegion(0, rgnBytes.Length, rgnBytes);
+                // FromHrgn copies the region, so the handle it was made from is deleted.
+                System.Drawing.Region r = System.Drawing.Region.FromHrgn(hRgnData);
+                Win32.DeleteObject(hRgnData);
                 try
                 {
                     // E.g. a 373 px wide background shown 746 px wide gives a ratio of 2.0.
@@ -495,6 +496,7 @@ namespace TaskNotifier
                     Graphics g = this.CreateGraphics();
 
                     IntPtr hRgn = r.GetHrgn(g);
+                    int nRgnSet = 0;
                     if (this.Handle == hWnd)
                     {
                         RectangleF RGN_Rect = r.GetBounds(g);
@@ -507,7 +509,7 @@ namespace TaskNotifier
                             rectSkin.Height = Convert.ToInt32(RGN_Rect.Height) + 10;
                             
                         // false means no immediate redraw; the form repaints itself.
-                        Win32.SetWindowRgn(hWnd, hRgn, false);
+                        nRgnSet = Win32.SetWindowRgn(hWnd, hRgn, false);
                     }
                     else if (dShowPlayer1.Handle == hWnd)
                     {
@@ -527,13 +529,15 @@ namespace TaskNotifier
                         dShowPlayer1.Dock = DockStyle.None;
                         dShowPlayer1.SetBounds(rectVideo.x1, rectVideo.y1, rectVideo.Width, rectVideo.Height);
                         // true redraws the player at once.
-                        Win32.SetWindowRgn(dShowPlayer1.Handle, hRgn, true);
+                        nRgnSet = Win32.SetWindowRgn(dShowPlayer1.Handle, hRgn, true);
                         dShowPlayer1.Anchor = AnchorStyles.Left | AnchorStyles.Top;
                     }   
                     else
-                        Win32.SetWindowRgn(hWnd, hRgn, false);
+                        nRgnSet = Win32.SetWindowRgn(hWnd, hRgn, false);
 
-                    r.ReleaseHrgn(hRgn);
+                    // The window owns hRgn once SetWindowRgn succeeds, so it is released only on failure.
+                    if (nRgnSet == 0)
+                        r.ReleaseHrgn(hRgn);
                     g.Dispose();
                 }
                 finally
@@ -558,9 +562,9 @@ namespace TaskNotifier
             ResourceManager rm = new ResourceManager(typeof(Properties.Resources));
             rgnBytes = (byte[])rm.GetObject(strRgnRes);
             
-            System.Drawing.Region r =
-                System.Drawing.Region.FromHrgn(Win32.ExtCreateRegion(
-                    0, rgnBytes.Length, rgnBytes));
+            IntPtr hRgnData = Win32.ExtCreateRegion(0, rgnBytes.Length, rgnBytes);
+            System.Drawing.Region r = System.Drawing.Region.FromHrgn(hRgnData);
+            Win32.DeleteObject(hRgnData);
             try
             {
                 float ratioStretchX = (float)rgnWidth / (float)bmpWidth;
@@ -578,6 +582,7 @@ namespace TaskNotifier
                 Graphics g = this.CreateGraphics();
 
                 IntPtr hRgn = r.GetHrgn(g);
+                int nRgnSet = 0;
                 if (this.Handle == hWnd)
                 {
                     RectangleF RGN_Rect = r.GetBounds(g);
@@ -587,7 +592,7 @@ namespace TaskNotifier
                     else
                         rectSkin.Height = Convert.ToInt32(RGN_Rect.Height) + 10;
 
-                    Win32.SetWindowRgn(hWnd, hRgn, false);
+                    nRgnSet = Win32.SetWindowRgn(hWnd, hRgn, false);
                 }
                 else if (dShowPlayer1.Handle == hWnd)
                 {
@@ -604,13 +609,15 @@ namespace TaskNotifier
                     dShowPlayer1.Anchor = 0;
                     dShowPlayer1.Dock = DockStyle.None;
                     dShowPlayer1.SetBounds(rectVideo.x1, rectVideo.y1, rectVideo.Width, rectVideo.Height);
-                    Win32.SetWindowRgn(dShowPlayer1.Handle, hRgn, true);
+                    nRgnSet = Win32.SetWindowRgn(dShowPlayer1.Handle, hRgn, true);
                     dShowPlayer1.Anchor = AnchorStyles.Left | AnchorStyles.Top;
                 }
                 else
-                    Win32.SetWindowRgn(hWnd, hRgn, false);
+                    nRgnSet = Win32.SetWindowRgn(hWnd, hRgn, false);
 
-                r.ReleaseHrgn(hRgn);
+                // The window owns hRgn once SetWindowRgn succeeds, so it is released only on failure.
+                if (nRgnSet == 0)
+                    r.ReleaseHrgn(hRgn);
                 g.Dispose();
             }
             finally
@@ -778,11 +785,17 @@ namespace TaskNotifier
             }
             else
             {
-                // Leaving a hot area keeps its flag set, because only OnMouseLeave and the grip
-                // mouse-up clear them. A grip drag that ends outside the grip therefore still
-                // reaches the resize branch in OnMouseUp.
+                // Leaving the close button, title or content clears its flag, so a later press
+                // elsewhere is no click. The grip flag stays set, because only OnMouseLeave and the
+                // grip mouse-up clear it: a grip drag that ends outside the grip still reaches the
+                // resize branch in OnMouseUp.
                 if (bIsMouseOverClose || bIsMouseOverTitle || bIsMouseOverContent)
+                {
+                    bIsMouseOverClose = false;
+                    bIsMouseOverTitle = false;
+                    bIsMouseOverContent = false;
                     result = true;
+                }
                 if (bIsMouseOverGrip)
                 {
                     this.Cursor = Cursors.SizeNWSE;
@@ -990,7 +1003,7 @@ namespace TaskNotifier
 
         public static void DoMouseClick()
         {
-            mouse_event(MOUSEEVENTF_LEFTDOWN | MOUSEEVENTF_LEFTUP, 0, 0, 0, 0);
+            mouse_event(MOUSEEVENTF_LEFTDOWN | MOUSEEVENTF_LEFTUP, 0, 0, 0, UIntPtr.Zero);
         }
 
         public static void MoveCursorToPoint(int x, int y)
@@ -1080,6 +1093,7 @@ namespace TaskNotifier
 
             grfx.DrawImage(img, new Rectangle(0, 0, Convert.ToInt32(dCloseBitmapW), Convert.ToInt32(dCloseBitmapH)), new Rectangle(0, 0, img.Width, img.Height), GraphicsUnit.Pixel);
             grfx.Dispose();
+            img.Dispose();
 
             CloseBitmap.MakeTransparent(transparencyColor);
             // The size is one frame of the three-frame strip.
@@ -1291,7 +1305,11 @@ namespace TaskNotifier
             // A dot marks a file path; otherwise the name is looked up as a bitmap resource. A
             // missing resource returns with nothing changed.
             if(ZSkinBackBmp.IndexOf(".") > -1)
-               bmp = new Bitmap(Image.FromStream(new FileStream(@ZSkinBackBmp, FileMode.Open, FileAccess.Read), true));
+            {
+               using (FileStream fsBmp = new FileStream(@ZSkinBackBmp, FileMode.Open, FileAccess.Read))
+               using (Image img = Image.FromStream(fsBmp, true))
+                  bmp = new Bitmap(img);
+            }
             else
                bmp = (Bitmap)rm.GetObject(ZSkinBackBmp);
             if (bmp == null)
@@ -1333,6 +1351,7 @@ namespace TaskNotifier
                 File2RgnStretch(this.dShowPlayer1.Handle, ZRgnVideo, bmp.Width, bmp.Height, this.Width, this.Height);
             else if (!string.IsNullOrEmpty(ZRgnVideo))
                 Res2RgnStretch(this.dShowPlayer1.Handle, ZRgnVideo, bmp.Width, bmp.Height, this.Width, this.Height);
+            bmp.Dispose();
         }
 
         /// <summary>
@@ -1655,11 +1674,11 @@ namespace TaskNotifier
         public static extern bool GetClientRect(IntPtr hwnd, ref Win32.RECT rectangle);
 
         [DllImport("user32.dll", CharSet = CharSet.Auto, CallingConvention = CallingConvention.StdCall)]
-        public static extern void mouse_event(long dwFlags, // motion and click options
-           long dx, // horizontal position or change
-           long dy, // vertical position or change
-           long cButtons, // number of buttons to move
-           long dwExtraInfo); // application-defined information 
+        public static extern void mouse_event(uint dwFlags, // motion and click options
+           uint dx, // horizontal position or change
+           uint dy, // vertical position or change
+           uint cButtons, // number of buttons to move
+           UIntPtr dwExtraInfo); // application-defined information 
 
        [DllImport("user32.dll")]
        private static extern bool SetCursorPos(int X, int Y);

@@ -95,6 +95,9 @@ namespace TaskNotifier
         public static extern IntPtr ExtCreateRegion(int lpXform, int nCount, byte[] lpRgnData);
 
         [DllImport("gdi32.dll")]
+        public static extern bool DeleteObject(IntPtr hObject);
+
+        [DllImport("gdi32.dll")]
         public static extern int GetRgnBox(IntPtr hrgn, out RECT lprc);
 
         [DllImport("shell32.dll")]

@@ -26,6 +26,7 @@ typedef struct { uint32_t dwSize, iType, nCount, nRgnSize; RECT rcBound; } RGNDA
 /* libgdiplus */
 typedef struct { int X, Y, Width, Height; } GpRect;
 int GdipCreateRegion(void **region);
+int GdipDeleteRegion(void *region);
 int GdipSetEmpty(void *region);
 int GdipCombineRegionRectI(void *region, const GpRect *rect, int combineMode);
 int GdipCreateMatrix(void **matrix);
@@ -112,6 +113,11 @@ void *ExtCreateRegion(int lpx, uint32_t nCount, const unsigned char *lpData)
     return region;
 }
 
+int DeleteObject(void *ho)
+{
+    return GdipDeleteRegion(ho) == 0;
+}
+
 int GetRgnBox(void *hrgn, RECT *lprc)
 {
     int n;
@@ -146,6 +152,8 @@ int SetWindowRgn(void *hWnd, void *hRgn, int bRedraw)
         XShapeCombineRectangles(d, outer(hWnd), ShapeBounding, 0, 0, x, n, ShapeSet, Unsorted);
         free(x);
         free(g);
+        /* The window owns the region now; X keeps the shape, so the region is no longer needed. */
+        GdipDeleteRegion(hRgn);
     }
     XFlush(d);
     return 1;
@@ -270,7 +278,7 @@ int SetCursorPos(int X, int Y)
     return 1;
 }
 
-void mouse_event(int64_t dwFlags, int64_t dx, int64_t dy, int64_t cButtons, int64_t dwExtraInfo)
+void mouse_event(uint32_t dwFlags, uint32_t dx, uint32_t dy, uint32_t cButtons, uintptr_t dwExtraInfo)
 {
     Display *d = display();
     if (dwFlags & MOUSEEVENTF_LEFTDOWN) XTestFakeButtonEvent(d, 1, True, CurrentTime);

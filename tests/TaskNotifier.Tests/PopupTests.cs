@@ -157,6 +157,11 @@ public class PopupTests
         {
             bool closed = false;
             dlg.CloseClick += delegate { closed = dlg.Visible == false; };
+            // A click on a plain spot after a visit to the close button does not close.
+            Ui.Hover(dlg, new Point(356, 35));
+            Ui.Click(dlg, new Point(60, 100));
+            Assert.False(closed);
+            Assert.True(dlg.Visible);
             Ui.Click(dlg, new Point(356, 35));
             Assert.True(closed);
             Assert.Equal(SkinDlg.TaskbarStates.hidden, dlg.TaskbarState);
