@@ -199,13 +199,13 @@ namespace TaskNotifier
                 catch (System.Exception ex)
                 {
                     // Report error and continue.
-                    String blah =
+                    String errorMessage =
                         ":JScript function " +
                         scriptFunctionName +
                         " failed: " + ex.Message;
 
                     MessageBox.Show(
-                        blah,
+                        errorMessage,
                         "JScript Error",
                         MessageBoxButtons.OK,
                         MessageBoxIcon.Exclamation
@@ -237,16 +237,16 @@ namespace TaskNotifier
 
         /// <summary>
         /// Skin pages send commands by navigating to pseudo URLs of the form
-        /// "event:COMMAND[:argument]". E.g. "event:MSG:hello" gives zsZeb "event", zsZbc "MSG" and
-        /// zsHstr "hello". Any other scheme returns without cancelling, so ordinary navigation
-        /// proceeds.
+        /// "event:COMMAND[:argument]". E.g. "event:MSG:hello" gives zsProtocol "event", zsCommand
+        /// "MSG" and zsArgument "hello". Any other scheme returns without cancelling, so ordinary
+        /// navigation proceeds.
         /// </summary>
         private void extendedWebBrowser1_Navigating(object sender, System.Windows.Forms.WebBrowserNavigatingEventArgs e)
         {
             string zsUrl = string.Empty;
-            string zsZeb = string.Empty;
-            string zsZbc = string.Empty;
-            string zsHstr = string.Empty;
+            string zsProtocol = string.Empty;
+            string zsCommand = string.Empty;
+            string zsArgument = string.Empty;
             string zsMode = string.Empty;
             char[] zdelConn = { ':' };
             char[] zdelDir = { '?' };
@@ -256,11 +256,11 @@ namespace TaskNotifier
                 string[] words = zsUrl.Split(zdelConn);
                 if (words.Length > 1)
                 {
-                    zsZeb = words[0]; //protocol
-                    zsZbc = words[1]; //command
+                    zsProtocol = words[0]; //protocol
+                    zsCommand = words[1]; //command
                 }
                 if (words.Length > 2)
-                    zsHstr = words[2];
+                    zsArgument = words[2];
                 string[] words2 = zsUrl.Split(zdelDir);
                 if (words2.Length > 1)
                 {
@@ -271,16 +271,16 @@ namespace TaskNotifier
             {
             }
             // Matching ignores case because scheme and command are upper-cased first.
-            zsZeb = zsZeb.ToUpper();
-            if (zsZeb != "EVENT")
+            zsProtocol = zsProtocol.ToUpper();
+            if (zsProtocol != "EVENT")
                 return;
             
             try
             {
-                zsZbc = zsZbc.ToUpper();
+                zsCommand = zsCommand.ToUpper();
                 // An EVENT command not listed below is not cancelled, and the browser navigates to
                 // it.
-                if (zsZbc == "DRAG")
+                if (zsCommand == "DRAG")
                 {
                     // Every handled command cancels the navigation so the skin page stays loaded.
                     e.Cancel = true;
@@ -289,34 +289,34 @@ namespace TaskNotifier
                     Win32.ReleaseCapture();
                     Win32.SendMessage(this.Handle, Win32.WM_NCLBUTTONDOWN, Win32.HTCAPTION, 0);
                 }
-                else if (zsZbc== "PLAYFILE")
+                else if (zsCommand== "PLAYFILE")
                 {
                     e.Cancel = true;
                     dShowPlayer1.menuFilePause_Click(this, null);
                 }
-                else if (zsZbc == "PAUSEFILE")
+                else if (zsCommand == "PAUSEFILE")
                 {
                     e.Cancel = true;
                     dShowPlayer1.menuFilePause_Click(this, null);
                 }
-                else if (zsZbc == "STOPFILE")
+                else if (zsCommand == "STOPFILE")
                 {
                     e.Cancel = true;
                     dShowPlayer1.menuFileStop_Click(this, null);
                 }
-                else if (zsZbc == "CLOSEPLAYER")
+                else if (zsCommand == "CLOSEPLAYER")
                 {
                     e.Cancel = true;
                     dShowPlayer1.menuFileClose_Click(this, null);
                     this.Hide();
                 }
-                else if (zsZbc == "HIDEVIDEO")
+                else if (zsCommand == "HIDEVIDEO")
                 {
                     e.Cancel = true;
                     dShowPlayer1.menuFileClose_Click(this, null);
                     this.Hide();
                 }
-                else if (zsZbc == "GETMEDIA")
+                else if (zsCommand == "GETMEDIA")
                 {
                     e.Cancel = true;
                     dShowPlayer1.menuFileClose_Click(this, null);
@@ -330,7 +330,7 @@ namespace TaskNotifier
                         }
                     }
                 }
-                else if (zsZbc == "GETSKIN")
+                else if (zsCommand == "GETSKIN")
                 {
                     e.Cancel = true;
                     dShowPlayer1.menuFileClose_Click(this, null);
@@ -350,24 +350,24 @@ namespace TaskNotifier
                             this.nVisibleEvents,
                             this.timeToHide);
                 }
-                else if (zsZbc == "MCLOSE")
+                else if (zsCommand == "MCLOSE")
                 {
                     e.Cancel = true;
                     dShowPlayer1.menuFileClose_Click(this, null);
                     this.Hide();
                 }
-                else if (zsZbc == "CLOSE")
+                else if (zsCommand == "CLOSE")
                 {
                     e.Cancel = true;
                     dShowPlayer1.menuFileClose_Click(this, null);
                     this.Hide();
                 }
-                else if (zsZbc == "CANCEL")
+                else if (zsCommand == "CANCEL")
                 {
                     e.Cancel = true;
                     this.Hide();
                 }
-                else if (zsZbc == "SHELL")
+                else if (zsCommand == "SHELL")
                 {
                     e.Cancel = true;
                     Win32.ShellExecute(IntPtr.Zero,
@@ -377,18 +377,18 @@ namespace TaskNotifier
                                 "",
                                 Win32.ShowCommands.SW_SHOWMAXIMIZED);
                 }
-                else if (zsZbc == "MSG")
+                else if (zsCommand == "MSG")
                 {
                     e.Cancel = true;
                     // The argument is only the third ':'-separated part. Text after a further ':'
                     // is dropped.
-                    MessageBox.Show(zsHstr);
+                    MessageBox.Show(zsArgument);
                 }
-                else if (zsZbc == "LSK")
+                else if (zsCommand == "LSK")
                 {
                     e.Cancel = true;
                 }
-                else if (zsZbc == "AUTOUPDATE")
+                else if (zsCommand == "AUTOUPDATE")
                 {
                     e.Cancel = true;
                 }
@@ -1874,17 +1874,17 @@ namespace TaskNotifier
             IntPtr res = Win32.ExtCreateRegion(0, rgnBytes.Length, rgnBytes);
 
             rectSkin = new Win32.RGNRECT();
-            Win32.RECT tmpPlayer = new Win32.RECT();
+            Win32.RECT rgnBox = new Win32.RECT();
             
             HandleRef h1 = new HandleRef(this, this.Handle);
             // The old region is cleared first.
             Win32.SetWindowRgn(h1.Handle, IntPtr.Zero, true);
 
-            Win32.GetRgnBox(res, out tmpPlayer);
+            Win32.GetRgnBox(res, out rgnBox);
             rectSkin.x1 = 0;
             rectSkin.y1 = 0;
-            rectSkin.Width = tmpPlayer.right - tmpPlayer.left;
-            rectSkin.Height = tmpPlayer.bottom - tmpPlayer.top;
+            rectSkin.Width = rgnBox.right - rgnBox.left;
+            rectSkin.Height = rgnBox.bottom - rgnBox.top;
             this.Width = rectSkin.Width;
             this.Height = rectSkin.Height;
 
@@ -1923,14 +1923,14 @@ namespace TaskNotifier
             IntPtr res = Win32.ExtCreateRegion(0, rgnBytes.Length, rgnBytes);
 
             rectVideo = new Win32.RGNRECT();
-            Win32.RECT tmpPlayer = new Win32.RECT();
+            Win32.RECT rgnBox = new Win32.RECT();
             HandleRef h2 = new HandleRef(dShowPlayer1, dShowPlayer1.Handle);
 
-            Win32.GetRgnBox(res, out tmpPlayer);
+            Win32.GetRgnBox(res, out rgnBox);
             rectVideo.x1 = xOffset;
             rectVideo.y1 = yOffset;
-            rectVideo.Width = tmpPlayer.right - tmpPlayer.left + 20;
-            rectVideo.Height = tmpPlayer.bottom - tmpPlayer.top + 10;
+            rectVideo.Width = rgnBox.right - rgnBox.left + 20;
+            rectVideo.Height = rgnBox.bottom - rgnBox.top + 10;
             dShowPlayer1.RectVideo = rectVideo;
             dShowPlayer1.Visible = true;
             dShowPlayer1.Anchor = 0;
@@ -1996,37 +1996,37 @@ namespace TaskNotifier
 
         protected void DrawText(Graphics grfx)
         {
-            StringFormat title_strFrmt;
+            StringFormat strFrmt;
             if (titleText != null && titleText.Length != 0)
             {
-                title_strFrmt = new StringFormat();
-                title_strFrmt.Alignment = StringAlignment.Near;
-                title_strFrmt.LineAlignment = StringAlignment.Center;
-                title_strFrmt.FormatFlags = StringFormatFlags.NoWrap;
-                title_strFrmt.Trimming = StringTrimming.EllipsisCharacter;
+                strFrmt = new StringFormat();
+                strFrmt.Alignment = StringAlignment.Near;
+                strFrmt.LineAlignment = StringAlignment.Center;
+                strFrmt.FormatFlags = StringFormatFlags.NoWrap;
+                strFrmt.Trimming = StringTrimming.EllipsisCharacter;
 
                 if (bIsMouseOverTitle)
-                    grfx.DrawString(titleText, hoverTitleFont, new SolidBrush(hoverTitleColor), TitleRectangle, title_strFrmt);
+                    grfx.DrawString(titleText, hoverTitleFont, new SolidBrush(hoverTitleColor), TitleRectangle, strFrmt);
                 else
-                    grfx.DrawString(titleText, normalTitleFont, new SolidBrush(normalTitleColor), TitleRectangle, title_strFrmt);
+                    grfx.DrawString(titleText, normalTitleFont, new SolidBrush(normalTitleColor), TitleRectangle, strFrmt);
             }
             
             if (contentText != null && contentText.Length != 0)
             {
-                title_strFrmt = new StringFormat();
-                title_strFrmt.Alignment = StringAlignment.Center;
-                title_strFrmt.LineAlignment = StringAlignment.Center;
-                title_strFrmt.FormatFlags = StringFormatFlags.MeasureTrailingSpaces;
-                title_strFrmt.Trimming = StringTrimming.Word;
+                strFrmt = new StringFormat();
+                strFrmt.Alignment = StringAlignment.Center;
+                strFrmt.LineAlignment = StringAlignment.Center;
+                strFrmt.FormatFlags = StringFormatFlags.MeasureTrailingSpaces;
+                strFrmt.Trimming = StringTrimming.Word;
 
                 if (bIsMouseOverContent)
                 {
-                    grfx.DrawString(contentText, hoverContentFont, new SolidBrush(hoverContentColor), ContentRectangle, title_strFrmt);
+                    grfx.DrawString(contentText, hoverContentFont, new SolidBrush(hoverContentColor), ContentRectangle, strFrmt);
                     if(EnableSelectionRectangle)
                          ControlPaint.DrawBorder3D(grfx, RealContentRectangle, Border3DStyle.Etched, Border3DSide.Left|Border3DSide.Top|Border3DSide.Right|Border3DSide.Bottom);
                 }
                 else
-                    grfx.DrawString(contentText, normalContentFont, new SolidBrush(normalContentColor), ContentRectangle, title_strFrmt);
+                    grfx.DrawString(contentText, normalContentFont, new SolidBrush(normalContentColor), ContentRectangle, strFrmt);
             }
         }
 
@@ -2216,11 +2216,11 @@ namespace TaskNotifier
                 System.Drawing.Imaging.ImageLockMode.ReadOnly,
                 System.Drawing.Imaging.PixelFormat.Format32bppArgb);
             IntPtr bitmapDataScan0 = bitmapData.Scan0;
-            int pixelLength = (int)bmpBounds.Height;
+            int pixelHeight = (int)bmpBounds.Height;
             int pixelWidth = (int)bmpBounds.Width;
             // Stride is in bytes; dividing by 4 gives ints per row at 32 bpp.
             int stride = bitmapData.Stride / 4;
-            int totalPixels = pixelWidth * pixelLength;
+            int totalPixels = pixelWidth * pixelHeight;
             int[] pixelValues = new int[totalPixels];
 
             System.Runtime.InteropServices.Marshal.Copy(
@@ -2233,25 +2233,24 @@ namespace TaskNotifier
             bitmap.UnlockBits(bitmapData);
 
             GraphicsPath g = new GraphicsPath();
-            // The outer loop walks rows and the inner loop columns, despite their index names.
-            for (int pixelWidthIndex = 0; pixelWidthIndex < pixelLength; ++pixelWidthIndex)
+            for (int rowIndex = 0; rowIndex < pixelHeight; ++rowIndex)
             {
-                for (int pixelHeightIndex = 0; pixelHeightIndex < pixelWidth; ++pixelHeightIndex)
+                for (int columnIndex = 0; columnIndex < pixelWidth; ++columnIndex)
                 {
-                    if (pixelValues[stride * pixelWidthIndex + pixelHeightIndex] == colorKeyValue)
+                    if (pixelValues[stride * rowIndex + columnIndex] == colorKeyValue)
                         continue;
 
-                    int firstPixelFromLeft = pixelHeightIndex;
+                    int firstPixelFromLeft = columnIndex;
 
-                    while ((pixelHeightIndex < pixelWidth) &&
-                        ((pixelValues[stride * pixelWidthIndex + pixelHeightIndex]) != colorKeyValue))
-                        pixelHeightIndex++;
+                    while ((columnIndex < pixelWidth) &&
+                        ((pixelValues[stride * rowIndex + columnIndex]) != colorKeyValue))
+                        columnIndex++;
 
                     g.AddRectangle(
                         new Rectangle(
                             firstPixelFromLeft,
-                            pixelWidthIndex,
-                            (pixelHeightIndex - firstPixelFromLeft),
+                            rowIndex,
+                            (columnIndex - firstPixelFromLeft),
                             1));
                 }
             }
@@ -2285,10 +2284,10 @@ namespace TaskNotifier
             float x = 20.0F;
             float y = 140.0F;
 
-            Font ff = new Font("Arial", 8);
-            SolidBrush bb = new SolidBrush(Color.Black);
+            Font font = new Font("Arial", 8);
+            SolidBrush brush = new SolidBrush(Color.Black);
 
-            e.Graphics.DrawString("myRegionData = ", ff, bb, new PointF(x, y));
+            e.Graphics.DrawString("myRegionData = ", font, brush, new PointF(x, y));
             y = 160.0F;
 
             for (i = 0; i < len; i++)
@@ -2298,7 +2297,7 @@ namespace TaskNotifier
                     y += 20.0F;
                     x = 20.0F;
                 }
-                e.Graphics.DrawString(dat.Data[i].ToString(), ff, bb, new PointF(x, y));
+                e.Graphics.DrawString(dat.Data[i].ToString(), font, brush, new PointF(x, y));
                 x += 30.0F;
             }
         }
