@@ -165,7 +165,6 @@ namespace TaskNotifier
             object sender,
             WebBrowserDocumentCompletedEventArgs e)
         {
-            string strUrl = string.Empty;
             try
             {
                 string zsTitle = extendedWebBrowser1.Document.Title;
@@ -469,9 +468,8 @@ namespace TaskNotifier
             FileStream fs = new FileStream(strRgnFile, FileMode.Open, FileAccess.Read, FileShare.Read);
             try
             {
-                byte[] rgnBytes = null;
                 BinaryReader br = new System.IO.BinaryReader(fs);
-                rgnBytes = br.ReadBytes((int)fs.Length);
+                byte[] rgnBytes = br.ReadBytes((int)fs.Length);
                 IntPtr hRgnData = Win32.ExtCreateRegion(0, rgnBytes.Length, rgnBytes);
                 // FromHrgn copies the region, so the handle it was made from is deleted.
                 System.Drawing.Region r = System.Drawing.Region.FromHrgn(hRgnData);
@@ -542,12 +540,12 @@ namespace TaskNotifier
                 }
                 finally
                 {
-                    if (r != null) ((IDisposable)r).Dispose(); 
+                    if (r != null) r.Dispose(); 
                 }
             }
             finally
             {
-                if (fs != null) ((IDisposable)fs).Dispose(); 
+                if (fs != null) fs.Dispose(); 
             }
         }
 
@@ -558,9 +556,8 @@ namespace TaskNotifier
         private void Res2RgnStretch(
            IntPtr hWnd, string strRgnRes, int bmpWidth, int bmpHeight, int rgnWidth, int rgnHeight)
         {
-            byte[] rgnBytes = null;
             ResourceManager rm = new ResourceManager(typeof(Properties.Resources));
-            rgnBytes = (byte[])rm.GetObject(strRgnRes);
+            byte[] rgnBytes = (byte[])rm.GetObject(strRgnRes);
             
             IntPtr hRgnData = Win32.ExtCreateRegion(0, rgnBytes.Length, rgnBytes);
             System.Drawing.Region r = System.Drawing.Region.FromHrgn(hRgnData);
@@ -622,7 +619,7 @@ namespace TaskNotifier
             }
             finally
             {
-                if (r != null) ((IDisposable)r).Dispose(); 
+                if (r != null) r.Dispose(); 
             }
         }
 
@@ -1866,7 +1863,7 @@ namespace TaskNotifier
                 }
                 finally
                 {
-                    if (fs != null) ((IDisposable)fs).Dispose();
+                    if (fs != null) fs.Dispose();
                 }
             }
 
@@ -1875,10 +1872,9 @@ namespace TaskNotifier
 
             rectSkin = new Win32.RGNRECT();
             Win32.RECT rgnBox = new Win32.RECT();
-            
-            HandleRef h1 = new HandleRef(this, this.Handle);
+
             // The old region is cleared first.
-            Win32.SetWindowRgn(h1.Handle, IntPtr.Zero, true);
+            Win32.SetWindowRgn(this.Handle, IntPtr.Zero, true);
 
             Win32.GetRgnBox(res, out rgnBox);
             rectSkin.x1 = 0;
@@ -1889,7 +1885,7 @@ namespace TaskNotifier
             this.Height = rectSkin.Height;
 
             // After a successful SetWindowRgn Windows owns res, so it must not be deleted here.
-            Win32.SetWindowRgn(h1.Handle, res, true);
+            Win32.SetWindowRgn(this.Handle, res, true);
         }
 
         /// <summary>
@@ -1915,7 +1911,7 @@ namespace TaskNotifier
                 }
                 finally
                 {
-                    if (fs != null) ((IDisposable)fs).Dispose();
+                    if (fs != null) fs.Dispose();
                 }
             }
 
@@ -1924,7 +1920,6 @@ namespace TaskNotifier
 
             rectVideo = new Win32.RGNRECT();
             Win32.RECT rgnBox = new Win32.RECT();
-            HandleRef h2 = new HandleRef(dShowPlayer1, dShowPlayer1.Handle);
 
             Win32.GetRgnBox(res, out rgnBox);
             rectVideo.x1 = xOffset;
@@ -1936,9 +1931,9 @@ namespace TaskNotifier
             dShowPlayer1.Anchor = 0;
             dShowPlayer1.Dock = DockStyle.None;
             dShowPlayer1.SetBounds(rectVideo.x1, rectVideo.y1, rectVideo.Width, rectVideo.Height);
-            Win32.SetWindowRgn(h2.Handle, IntPtr.Zero, true);
+            Win32.SetWindowRgn(dShowPlayer1.Handle, IntPtr.Zero, true);
             // Windows owns res from here on.
-            Win32.SetWindowRgn(h2.Handle, res, true);
+            Win32.SetWindowRgn(dShowPlayer1.Handle, res, true);
             dShowPlayer1.Anchor = AnchorStyles.Left | AnchorStyles.Top;
         }
 
@@ -1954,11 +1949,10 @@ namespace TaskNotifier
             string val = string.Empty;
             try 
             {
-                string baseName = file;
-                string fileName = AppDomain.CurrentDomain.BaseDirectory.ToString();
+                string resourceDir = AppDomain.CurrentDomain.BaseDirectory;
 
                 ResourceManager res =
-                        ResourceManager.CreateFileBasedResourceManager(baseName, fileName, null);
+                        ResourceManager.CreateFileBasedResourceManager(file, resourceDir, null);
 
                 val = res.GetString(key);
             } 
